@@ -619,6 +619,7 @@ public sealed class CameraBookmarksWindow : MonoBehaviour
 
     private void DrawActionsRow()
     {
+        bool previousEnabled = GUI.enabled;
         GUILayout.BeginHorizontal();
         if (GUILayout.Button(m_autoHideOnFlight ? "Auto-hide: ON" : "Auto-hide: OFF", m_buttonStyle, GUILayout.Width(130f), GUILayout.Height(30f)))
         {
@@ -636,12 +637,12 @@ public sealed class CameraBookmarksWindow : MonoBehaviour
         {
             StartTour();
         }
-        GUI.enabled = m_isMoving;
+        GUI.enabled = previousEnabled && m_isMoving;
         if (GUILayout.Button("Cancel flight (Ctrl+B)", m_buttonStyle, GUILayout.Width(170f), GUILayout.Height(30f)))
         {
             CancelCameraMove();
         }
-        GUI.enabled = true;
+        GUI.enabled = previousEnabled;
         GUILayout.FlexibleSpace();
         GUILayout.EndHorizontal();
     }

@@ -295,6 +295,7 @@ public sealed class JobTests
 
         mod.Click("Style");
         Assert.False(mod.Control("Button", "Load").Enabled);
+        Assert.False(mod.Control("Button", "Save", 1).Enabled);
         mod.Click("Day");
         mod.Frame();
         Assert.Equal(0.90f, Background(mod).r, 2);
