@@ -197,6 +197,7 @@ internal static class Program
         UiCameraState.Pose pose = s_camera.CameraPose;
         Console.WriteLine($"camera {pose.PivotPosition.X.RawValue} {pose.PivotPosition.Y.RawValue} {pose.PivotHeight.Value.RawValue} {pose.OrbitRadius.Value.RawValue} {pose.YawAngle.Degrees.RawValue} {pose.PitchAngle.Degrees.RawValue}");
         Console.WriteLine($"last mouse input: {s_lastMouse}");
+        Console.WriteLine($"live textures: {EngineHost.LiveTextures}");
     }
 
     private static string Describe(Texture2D texture)

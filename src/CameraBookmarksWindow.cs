@@ -198,6 +198,7 @@ public sealed class CameraBookmarksWindow : MonoBehaviour
     private Texture2D m_tickTexture;
     private Texture2D m_tickActiveTexture;
     private Texture2D[] m_themeVariantTextures;
+    private readonly List<Texture2D> m_styleTextures = new List<Texture2D>();
 
     public static void Create(DependencyResolver resolver)
     {
@@ -1126,18 +1127,20 @@ public sealed class CameraBookmarksWindow : MonoBehaviour
         }
 
         /// <summary>
-        /// Each pose field is interpolated on its raw fixed-point integer, so the angles follow the
-        /// plain numeric difference between start and target.
+        /// Each pose field is interpolated on its raw fixed-point integer. The yaw takes the
+        /// shorter way round, across the 0/360 wrap where that is shorter.
         /// </summary>
         public static CameraBookmark Lerp(CameraBookmark start, CameraBookmark target, float t)
         {
+            int fullTurnRaw = Fix32.FromInt(360).RawValue;
+            int yawDeltaRaw = ((target.YawAngleRaw - start.YawAngleRaw) % fullTurnRaw + fullTurnRaw + fullTurnRaw / 2) % fullTurnRaw - fullTurnRaw / 2;
             return new CameraBookmark(
                 hasValue: true,
                 pivotXRaw: LerpRaw(start.PivotXRaw, target.PivotXRaw, t),
                 pivotYRaw: LerpRaw(start.PivotYRaw, target.PivotYRaw, t),
                 pivotHeightRaw: LerpRaw(start.PivotHeightRaw, target.PivotHeightRaw, t),
                 orbitRadiusRaw: LerpRaw(start.OrbitRadiusRaw, target.OrbitRadiusRaw, t),
-                yawAngleRaw: LerpRaw(start.YawAngleRaw, target.YawAngleRaw, t),
+                yawAngleRaw: LerpRaw(start.YawAngleRaw, start.YawAngleRaw + yawDeltaRaw, t),
                 pitchAngleRaw: LerpRaw(start.PitchAngleRaw, target.PitchAngleRaw, t));
         }
 
@@ -1691,25 +1694,34 @@ public sealed class CameraBookmarksWindow : MonoBehaviour
         m_tickTexture = null;
         m_tickActiveTexture = null;
         m_themeVariantTextures = null;
+        // The textures of the old styles are destroyed, so a rebuild does not leak them.
+        foreach (Texture2D texture in m_styleTextures)
+        {
+            Destroy(texture);
+        }
+
+        m_styleTextures.Clear();
     }
 
-    private static Texture2D MakeTexture(Color color)
+    private Texture2D MakeTexture(Color color)
     {
         var texture = new Texture2D(1, 1);
+        m_styleTextures.Add(texture);
         texture.SetPixel(0, 0, color);
         texture.Apply();
         return texture;
     }
 
-    private static Texture2D MakeRoundedTexture(Color color, int radius)
+    private Texture2D MakeRoundedTexture(Color color, int radius)
     {
         return MakeRoundedTexture(color, radius, color, 0);
     }
 
-    private static Texture2D MakeRoundedTexture(Color color, int radius, Color outlineColor, int outlineWidth)
+    private Texture2D MakeRoundedTexture(Color color, int radius, Color outlineColor, int outlineWidth)
     {
         const int size = 64;
         var texture = new Texture2D(size, size, TextureFormat.ARGB32, false);
+        m_styleTextures.Add(texture);
         texture.wrapMode = TextureWrapMode.Clamp;
         texture.filterMode = FilterMode.Bilinear;
 

@@ -17,6 +17,9 @@ namespace Mafi
         public int RawValue { get; }
 
         public static Fix32 FromRaw(int rawValue) => new Fix32(rawValue);
+
+        /// <summary>A whole number; the stand-in keeps 1024 raw steps a unit.</summary>
+        public static Fix32 FromInt(int value) => new Fix32(value * 1024);
     }
 
     public readonly struct Tile2f

@@ -249,6 +249,10 @@ namespace UnityEngine
             {
                 EngineHost.Behaviours.Remove(component);
             }
+            else if (obj is Texture2D)
+            {
+                EngineHost.LiveTextures--;
+            }
         }
 
         public static void DontDestroyOnLoad(Object target)
@@ -310,6 +314,7 @@ namespace UnityEngine
             this.width = width;
             this.height = height;
             m_pixels = new Color[width * height];
+            EngineHost.LiveTextures++;
         }
 
         public int width { get; }
@@ -620,6 +625,9 @@ namespace UnityEngine
 
         public static IReadOnlyList<GuiControl> Controls => s_controls;
         public static IReadOnlyList<GuiWindow> Windows => s_windows;
+
+        /// <summary>Textures created and not yet destroyed.</summary>
+        public static int LiveTextures { get; internal set; }
 
         /// <summary>In the next pass, control number index (of the last pass) is clicked, typed or set.</summary>
         public static void Act(int index, string text = null, float value = 0f)

@@ -107,6 +107,13 @@ public sealed class JobTests
         mod.Click("1");
         mod.Wait(1.1f);
         Assert.Equal(saved, mod.CameraRaw());
+
+        mod.SetCamera(0, 0, 0, 0, 350 * 1024, 0); // yaw 350 degrees
+        mod.Key(KeyCode.LeftControl, KeyCode.Alpha2);
+        mod.SetCamera(0, 0, 0, 0, 10 * 1024, 0);
+        mod.Key(KeyCode.LeftAlt, KeyCode.Alpha2);
+        mod.Wait(0.5f);
+        Assert.InRange(mod.CameraRaw()[4], -10 * 1024, 10 * 1024); // across 0, not round by 180
     }
 
     [Fact]
@@ -294,6 +301,7 @@ public sealed class JobTests
         Assert.Equal(0f, Corner(mod).a);
 
         mod.Click("Style");
+        int textures = EngineHost.LiveTextures;
         Assert.False(mod.Control("Button", "Load").Enabled);
         Assert.False(mod.Control("Button", "Save", 1).Enabled);
         mod.Click("Day");
@@ -305,6 +313,7 @@ public sealed class JobTests
         mod.Set("Slider", 1, 0.5f);
         mod.Frame();
         Assert.Equal(0.5f, Background(mod).a, 2);
+        Assert.Equal(textures, EngineHost.LiveTextures);
         mod.Set("Slider", 2, 0f);
         mod.Frame();
         Assert.Equal(0.5f, Corner(mod).a, 2);
