@@ -350,7 +350,7 @@ public sealed class CameraBookmarksWindow : MonoBehaviour
         {
             m_showStyleSettings = !m_showStyleSettings;
         }
-        if (GUILayout.Button("X", m_smallButtonStyle, GUILayout.Width(28f), GUILayout.Height(MiniWindowHeaderHeight)))
+        if (GUILayout.Button("X", m_smallButtonStyle, GUILayout.Width(28f), GUILayout.Height(24f)))
         {
             m_wasMainWindowOpened = true;
             m_isVisible = false;
@@ -396,9 +396,9 @@ public sealed class CameraBookmarksWindow : MonoBehaviour
         }
 
         DrawResizeHandle();
-        // The whole top strip, MiniSlotRowHeight tall, drags the window. The 10000 width covers
+        // The whole top strip, 34 px tall, drags the window. The 10000 width covers
         // any resize.
-        GUI.DragWindow(new Rect(0f, 0f, 10000f, MiniSlotRowHeight));
+        GUI.DragWindow(new Rect(0f, 0f, 10000f, 34f));
     }
 
     private void DrawMiniWindow(int windowId)
@@ -447,8 +447,8 @@ public sealed class CameraBookmarksWindow : MonoBehaviour
 
         GUILayout.BeginArea(panelRect, m_panelStyle);
             GUILayout.BeginHorizontal();
-            GUILayout.Label("Style", m_titleStyle, GUILayout.Width(58f), GUILayout.Height(MiniWindowHeaderHeight));
-            if (GUILayout.Button(m_isDayTheme ? "Night" : "Day", m_smallButtonStyle, GUILayout.Width(70f), GUILayout.Height(MiniWindowHeaderHeight)))
+            GUILayout.Label("Style", m_titleStyle, GUILayout.Width(58f), GUILayout.Height(24f));
+            if (GUILayout.Button(m_isDayTheme ? "Night" : "Day", m_smallButtonStyle, GUILayout.Width(70f), GUILayout.Height(24f)))
             {
                 m_isDayTheme = !m_isDayTheme;
                 ResetStyles();
@@ -456,14 +456,14 @@ public sealed class CameraBookmarksWindow : MonoBehaviour
             }
             DrawThemeVariantButtons();
             GUILayout.FlexibleSpace();
-            if (GUILayout.Button("X", m_smallButtonStyle, GUILayout.Width(28f), GUILayout.Height(MiniWindowHeaderHeight)))
+            if (GUILayout.Button("X", m_smallButtonStyle, GUILayout.Width(28f), GUILayout.Height(24f)))
             {
                 m_showStyleSettings = false;
             }
             GUILayout.EndHorizontal();
 
             GUILayout.BeginHorizontal();
-            GUILayout.Label("Opacity", m_statusStyle, GUILayout.Width(54f), GUILayout.Height(MiniWindowHeaderHeight));
+            GUILayout.Label("Opacity", m_statusStyle, GUILayout.Width(54f), GUILayout.Height(24f));
             float opacity = GUILayout.HorizontalSlider(m_windowOpacity, 0.35f, 1.0f, GUILayout.Width(105f));
             // The opacity is snapped to 0.01 steps, so styles and their textures are rebuilt only
             // on visible changes, not on every tiny slider move.
@@ -474,8 +474,8 @@ public sealed class CameraBookmarksWindow : MonoBehaviour
                 ResetStyles();
                 EnsureStyles();
             }
-            GUILayout.Label($"{m_windowOpacity * 100f:0}%", m_statusStyle, GUILayout.Width(38f), GUILayout.Height(MiniWindowHeaderHeight));
-            GUILayout.Label("Round", m_statusStyle, GUILayout.Width(42f), GUILayout.Height(MiniWindowHeaderHeight));
+            GUILayout.Label($"{m_windowOpacity * 100f:0}%", m_statusStyle, GUILayout.Width(38f), GUILayout.Height(24f));
+            GUILayout.Label("Round", m_statusStyle, GUILayout.Width(42f), GUILayout.Height(24f));
             // The radius is snapped to whole pixels for the same reason.
             float radius = Mathf.Round(GUILayout.HorizontalSlider(m_cornerRadius, 0f, 14f, GUILayout.Width(86f)));
             if (!Mathf.Approximately(radius, m_cornerRadius))
@@ -484,9 +484,9 @@ public sealed class CameraBookmarksWindow : MonoBehaviour
                 ResetStyles();
                 EnsureStyles();
             }
-            GUILayout.Label(m_cornerRadius.ToString("0", CultureInfo.InvariantCulture), m_statusStyle, GUILayout.Width(22f), GUILayout.Height(MiniWindowHeaderHeight));
+            GUILayout.Label(m_cornerRadius.ToString("0", CultureInfo.InvariantCulture), m_statusStyle, GUILayout.Width(22f), GUILayout.Height(24f));
             GUILayout.FlexibleSpace();
-            if (GUILayout.Button("Reset all", m_smallButtonStyle, GUILayout.Width(104f), GUILayout.Height(MiniWindowHeaderHeight)))
+            if (GUILayout.Button("Reset all", m_smallButtonStyle, GUILayout.Width(104f), GUILayout.Height(24f)))
             {
                 ResetAllUiSettings();
             }
