@@ -1670,11 +1670,10 @@ public sealed class CameraBookmarksWindow : MonoBehaviour
         m_tickActiveTexture = MakeTexture(tickActiveColor);
         // Swatches use each variant's accent at full alpha, so they stay visible at low window
         // opacity.
-        Color[][] variants = m_isDayTheme ? s_dayThemeVariants : s_darkThemeVariants;
-        m_themeVariantTextures = new Texture2D[variants.Length];
-        for (int i = 0; i < variants.Length; i++)
+        m_themeVariantTextures = new Texture2D[themeVariants.Length];
+        for (int i = 0; i < themeVariants.Length; i++)
         {
-            m_themeVariantTextures[i] = MakeRoundedTexture(WithAlpha(variants[i][2], 1.0f), 4);
+            m_themeVariantTextures[i] = MakeRoundedTexture(WithAlpha(themeVariants[i][2], 1.0f), 4);
         }
     }
 
